@@ -1,0 +1,77 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+
+namespace BTClientLib.lib
+{
+    /// <summary>
+    /// Sends one request over a new TCP connection and reads until the server closes it or a read
+    /// times out; all work happens in the constructor.
+    /// </summary>
+    class SocketClient
+    {
+        /// <summary>
+        /// Stays null if connecting, sending or reading throws, including a read timeout after
+        /// partial data.
+        /// </summary>
+        public string response;
+
+        public SocketClient(string host, int port, string msg)
+        {
+            try
+            {
+                TcpClient client = new TcpClient(host, port);
+
+                NetworkStream ns = client.GetStream();
+
+                //write data all
+                int offset = 0;
+                byte[] bytes = Encoding.UTF8.GetBytes(msg);
+                int size = bytes.Length;
+                int chunkSize = 1024;
+                // Writes in 1024-byte slices; a 3000-byte message goes out as 1024, 1024 and 952.
+                while (offset < size)
+                {
+                    int remaining = Math.Min(chunkSize, size - offset);
+                    ns.Write(bytes, offset, remaining);
+                    offset += remaining;
+                }
+
+                int totalBytesReceived = 0;
+                int bytesReceived = 0;
+                var stream = ns;
+                byte[] barr = new byte[256];
+                StringBuilder response = new StringBuilder();
+                // Each read waits at most 1500 ms; the reply must end with the server closing the
+                // stream, or the timeout discards it.
+                ns.ReadTimeout = 1500;
+                try
+                {
+                    while ((bytesReceived = stream.Read(barr, 0, 256)) > 0)
+                    {
+                        // Counts whole 256-byte buffers, not bytes read: two reads of 256 and 10
+                        // log 512.
+                        totalBytesReceived = totalBytesReceived + 256;
+                        Console.WriteLine("RECIVED: {0}, {1}", bytesReceived, totalBytesReceived);
+                        // Decodes each chunk alone, so a multi-byte UTF-8 character split across
+                        // reads is garbled.
+                        response.Append(Encoding.UTF8.GetString(barr, 0, bytesReceived));
+                    }
+
+                    this.response = response.ToString();
+
+                }
+                catch
+                {
+                    Console.WriteLine("Timeout!");
+                }
+
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+            }
+        }
+
+    }
+}
