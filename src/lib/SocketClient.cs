@@ -42,6 +42,8 @@ namespace BTClientLib.lib
                 var stream = ns;
                 byte[] barr = new byte[256];
                 StringBuilder response = new StringBuilder();
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] chars = new char[256];
                 // Each read waits at most 1500 ms; the reply must end with the server closing the
                 // stream, or the timeout discards it.
                 ns.ReadTimeout = 1500;
@@ -49,13 +51,9 @@ namespace BTClientLib.lib
                 {
                     while ((bytesReceived = stream.Read(barr, 0, 256)) > 0)
                     {
-                        // Counts whole 256-byte buffers, not bytes read: two reads of 256 and 10
-                        // log 512.
-                        totalBytesReceived = totalBytesReceived + 256;
+                        totalBytesReceived = totalBytesReceived + bytesReceived;
                         Console.WriteLine("RECIVED: {0}, {1}", bytesReceived, totalBytesReceived);
-                        // Decodes each chunk alone, so a multi-byte UTF-8 character split across
-                        // reads is garbled.
-                        response.Append(Encoding.UTF8.GetString(barr, 0, bytesReceived));
+                        response.Append(chars, 0, decoder.GetChars(barr, 0, bytesReceived, chars, 0));
                     }
 
                     this.response = response.ToString();

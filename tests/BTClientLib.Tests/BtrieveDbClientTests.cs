@@ -45,6 +45,13 @@ namespace BTClientLib
         }
 
         [Fact]
+        public void QueryReturnsLongNonAsciiValueUnchanged()
+        {
+            string value = new string('é', 2000);
+            Assert.Equal(value, Client("utf8").Query("SELECT '" + value + "' AS name")[0]["name"]);
+        }
+
+        [Fact]
         public void FailuresGiveNullZeroOrThrow()
         {
             BtrieveDbClient client = Client("errors");
