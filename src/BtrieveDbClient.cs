@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using BTClientLib.lib;
@@ -27,9 +28,11 @@ namespace BTClientLib
 
             SocketClient conn = new SocketClient(host, port, jdat);
 
-            // A null response from a failed connection or a timeout makes deserialization fail
-            // here.
             JsonResponseQuery cres = JsonConvert.DeserializeObject<JsonResponseQuery>(conn.response);
+            if (!string.IsNullOrEmpty(cres.error))
+            {
+                throw new Exception(cres.error);
+            }
             // Null when the reply has no data field.
             return cres.data;
 
@@ -42,6 +45,10 @@ namespace BTClientLib
             SocketClient conn = new SocketClient(host, port, jdat);
 
             JsonResponseExecute cres = JsonConvert.DeserializeObject<JsonResponseExecute>(conn.response);
+            if (!string.IsNullOrEmpty(cres.error))
+            {
+                throw new Exception(cres.error);
+            }
             // Zero when the reply has no affected_rows field.
             return cres.affected_rows;
 

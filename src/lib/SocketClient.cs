@@ -11,8 +11,7 @@ namespace BTClientLib.lib
     class SocketClient
     {
         /// <summary>
-        /// Stays null if connecting, sending or reading throws, including a read timeout after
-        /// partial data.
+        /// The whole reply; a failed connect, send or read, a read timeout included, throws.
         /// </summary>
         public string response;
 
@@ -20,7 +19,7 @@ namespace BTClientLib.lib
         {
             try
             {
-                TcpClient client = new TcpClient(host, port);
+                using TcpClient client = new TcpClient(host, port);
 
                 NetworkStream ns = client.GetStream();
 
@@ -45,7 +44,7 @@ namespace BTClientLib.lib
                 Decoder decoder = Encoding.UTF8.GetDecoder();
                 char[] chars = new char[256];
                 // Each read waits at most 1500 ms; the reply must end with the server closing the
-                // stream, or the timeout discards it.
+                // stream, or the timeout throws.
                 ns.ReadTimeout = 1500;
                 try
                 {
@@ -62,12 +61,14 @@ namespace BTClientLib.lib
                 catch
                 {
                     Console.WriteLine("Timeout!");
+                    throw;
                 }
 
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                throw;
             }
         }
 

@@ -52,19 +52,20 @@ namespace BTClientLib
         }
 
         [Fact]
-        public void FailuresGiveNullZeroOrThrow()
+        public void FailuresThrow()
         {
             BtrieveDbClient client = Client("errors");
-            Assert.Null(client.Query("SELECT * FROM missing"));
-            Assert.Equal(0, client.Execute("INSERT INTO missing VALUES (1)"));
+            Assert.Throws<Exception>(() => client.Query("SELECT * FROM missing"));
+            Assert.Throws<Exception>(() => client.Execute("INSERT INTO missing VALUES (1)"));
             client.Execute("CREATE TABLE t (id INTEGER)");
-            Assert.Null(Client("other").Query("SELECT * FROM t"));
+            Assert.Throws<Exception>(() => Client("other").Query("SELECT * FROM t"));
 
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            closed.Stop();
-            BtrieveDbClient nobody = new BtrieveDbClient("localhost", ((IPEndPoint)closed.LocalEndpoint).Port, "errors");
-            Assert.Throws<ArgumentNullException>(() => nobody.Query("SELECT 1"));
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            BtrieveDbClient nobody = new BtrieveDbClient("localhost", ((IPEndPoint)silent.LocalEndpoint).Port, "errors");
+            Assert.Throws<IOException>(() => nobody.Query("SELECT 1"));
+            silent.Stop();
+            Assert.Throws<SocketException>(() => nobody.Query("SELECT 1"));
         }
     }
 }
