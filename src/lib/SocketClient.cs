@@ -38,17 +38,16 @@ namespace BTClientLib.lib
 
                 int totalBytesReceived = 0;
                 int bytesReceived = 0;
-                var stream = ns;
                 byte[] barr = new byte[256];
                 StringBuilder response = new StringBuilder();
                 Decoder decoder = Encoding.UTF8.GetDecoder();
                 char[] chars = new char[256];
                 // Each read waits at most 1500 ms; the reply must end with the server closing the
-                // stream, or the timeout throws.
+                // stream, or the timeout discards it.
                 ns.ReadTimeout = 1500;
                 try
                 {
-                    while ((bytesReceived = stream.Read(barr, 0, 256)) > 0)
+                    while ((bytesReceived = ns.Read(barr, 0, 256)) > 0)
                     {
                         totalBytesReceived = totalBytesReceived + bytesReceived;
                         Console.WriteLine("RECIVED: {0}, {1}", bytesReceived, totalBytesReceived);
