@@ -50,7 +50,7 @@ namespace BTClientLib
                 byte[] barr = new byte[1024];
                 int bytesReceived;
                 // The client keeps its side open, so the request ends where its JSON is complete.
-                while ((bytesReceived = ns.Read(barr, 0, 1024)) > 0)
+                while ((bytesReceived = ns.Read(barr, 0, barr.Length)) > 0)
                 {
                     received.Write(barr, 0, bytesReceived);
                     try
